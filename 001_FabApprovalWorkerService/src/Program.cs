@@ -22,6 +22,7 @@ var host = Host.CreateDefaultBuilder(args)
         services.AddTransient<IDbConnection>(db => new SqlConnection(hostContext.Configuration.GetConnectionString("Default")));
         services.AddScoped<IDalService, DalService>();
         services.AddScoped<IUserService, UserService>();
+        services.AddScoped<ITrainingRecordService, TrainingRecordService>();
     })
     .Build();
 

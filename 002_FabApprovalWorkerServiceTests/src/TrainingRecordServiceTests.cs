@@ -1,8 +1,11 @@
+using CsvHelper;
+using CsvHelper.TypeConversion;
 using FabApprovalWorkerService.Models;
 using FabApprovalWorkerService.Services;
 using Microsoft.Extensions.Logging;
 using Moq;
 using NUnit.Framework;
+using System.Globalization;
 
 namespace FabApprovalWorkerServiceTests
 {
@@ -17,6 +20,8 @@ namespace FabApprovalWorkerServiceTests
         /// </summary>
         private static readonly ILogger<TrainingRecordService> MOCK_LOGGER = Mock.Of<ILogger<TrainingRecordService>>();
 
+        private const string CSV_HEADER = "Item ID,Item Type,Revision Date,Title,User ID,Last Name,First Name,Middle Name,Completion Status ID,Completion Status,Completion Date\n";
+
         private TrainingRecordService _trainingRecordService;
 
         [SetUp]
@@ -30,6 +35,27 @@ namespace FabApprovalWorkerServiceTests
         public void ScrapeTrainingRecordsWithNullCsvReaderShouldThrowException()
         {
             Assert.Throws<ArgumentNullException>(() => _trainingRecordService.ScrapeTrainingRecordsFromCsvFile(null));
+        }
+
+        [Test]
+        public void ScrapeTrainingRecordsShouldReadRowsAndDisposeReader()
+        {
+            var csvReader = new CsvReader(new StringReader(CSV_HEADER + "item1,Course,2024-01-02,Safety,User1,LastName1,FirstName1,,C,Complete,2024-03-02\n"), CultureInfo.InvariantCulture);
+
+            var records = _trainingRecordService.ScrapeTrainingRecordsFromCsvFile(csvReader).ToList();
+
+            Assert.That(records, Has.Count.EqualTo(1));
+            Assert.That((records[0].ItemId, records[0].UserId, records[0].FirstName, records[0].LastName), Is.EqualTo(("item1", "User1", "FirstName1", "LastName1")));
+            Assert.That(records[0].CompletionDate, Is.EqualTo(new DateTime(2024, 3, 2)));
+            Assert.Throws<ObjectDisposedException>(() => csvReader.Read());
+        }
+
+        [Test]
+        public void ScrapeTrainingRecordsWithBlankCompletionDateShouldThrowException()
+        {
+            var csvReader = new CsvReader(new StringReader(CSV_HEADER + "item1,Course,2024-01-02,Safety,User1,LastName1,FirstName1,,C,Incomplete,\n"), CultureInfo.InvariantCulture);
+
+            Assert.Throws<TypeConverterException>(() => _trainingRecordService.ScrapeTrainingRecordsFromCsvFile(csvReader));
         }
 
         [Test]

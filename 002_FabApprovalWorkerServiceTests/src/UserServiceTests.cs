@@ -21,6 +21,15 @@ namespace FabApprovalWorkerServiceTests
         private Mock<IDalService> _mockDalService;
         public UserService _userService;
 
+        [SetUp]
+        public void Setup()
+        {
+            _mockDalService = new Mock<IDalService>();
+            _mockDalService.Setup(d => d.QueryAsync<User>(It.IsAny<string>())).ReturnsAsync(MOCK_USERS);
+            _mockDalService.Setup(d => d.UpdateAsync(It.IsAny<ICollection<User>>())).ReturnsAsync(true);
+            _userService = new UserService(MOCK_LOGGER, _mockDalService.Object);
+        }
+
         [Test]
         public async Task GetAllUsersShouldReturnMockUsers()
         {

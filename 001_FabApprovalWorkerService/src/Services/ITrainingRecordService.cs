@@ -6,12 +6,8 @@ using System.Collections.Concurrent;
 
 namespace FabApprovalWorkerService.Services;
 
-/// <summary>
-/// TrainingRecordService does not implement this interface, and the scrape method here has a
-/// different name from its own.
-/// </summary>
 public interface ITrainingRecordService
 {
-    public IEnumerable<TrainingRecord> ScrapeRecordsFromCsvFile(CsvReader csvReader);
+    public IEnumerable<TrainingRecord> ScrapeTrainingRecordsFromCsvFile(CsvReader csvReader);
     public ConcurrentDictionary<(string, string), TrainingRecord> SortAndFilterTrainingRecordsByCompletionDate(IEnumerable<TrainingRecord> trainingRecords);
 }

@@ -9,7 +9,7 @@ namespace FabApprovalWorkerService.Services;
 /// <summary>
 /// Reads training-record CSV rows and keeps one record per name and course.
 /// </summary>
-public class TrainingRecordService
+public class TrainingRecordService : ITrainingRecordService
 {
     private readonly ILogger<TrainingRecordService> _logger;
 

@@ -1,0 +1,23 @@
+CREATE TABLE Users (
+    UserID INT NOT NULL PRIMARY KEY,
+    LoginID NVARCHAR(50) NOT NULL,
+    FirstName NVARCHAR(50) NOT NULL,
+    LastName NVARCHAR(50) NOT NULL,
+    Email NVARCHAR(100) NOT NULL,
+    IsAdmin BIT NOT NULL,
+    LastLogin DATETIME NULL,
+    OOO BIT NOT NULL,
+    OOOStartDate DATETIME NULL,
+    OOOExpirationDate DATETIME NULL,
+    DelegatedTo INT NULL,
+    CanViewITAR BIT NOT NULL,
+    IsManager BIT NOT NULL,
+    IsCleansCertified BIT NOT NULL DEFAULT 0,
+    IsAnyLevelCertified BIT NOT NULL DEFAULT 0,
+    IsPackagingLabelingCertified BIT NOT NULL DEFAULT 0,
+    IsEpiProCertified BIT NOT NULL DEFAULT 0,
+    IsFqaCertified BIT NOT NULL DEFAULT 0,
+    IsFqaAssessmentCertified BIT NOT NULL DEFAULT 0,
+    IsActive BIT NOT NULL DEFAULT 1,
+    Notify BIT NOT NULL DEFAULT 1
+);
