@@ -16,7 +16,7 @@ namespace FabApprovalWorkerServiceTests
 
             await worker.StartAsync(CancellationToken.None);
             await Task.Delay(1500);
-            await worker.StopAsync(CancellationToken.None);
+            await worker.StopAsync(new CancellationTokenSource(5000).Token);
 
             mockLogger.Verify(l => l.Log(LogLevel.Information, It.IsAny<EventId>(),
                 It.Is<It.IsAnyType>((v, _) => v.ToString().StartsWith("UserCertificationUpdateWorker running at: ")),
