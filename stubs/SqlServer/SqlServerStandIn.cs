@@ -11,6 +11,7 @@ namespace SqlServer;
 
 public static class SqlServerStandIn
 {
+    private const string ServerName = "SqlServerStandIn";
     private const byte IntN = 0x26, BitN = 0x68, DateTimeN = 0x6F, NVarChar = 0xE7;
     private static readonly byte[] Collation = [0x09, 0x04, 0xD0, 0x00, 0x34];
     private static readonly DateTime SqlEpoch = new(1900, 1, 1);
@@ -142,11 +143,10 @@ public static class SqlServerStandIn
         reply.Write(Collation);
         reply.Write((byte)0);
         // LOGINACK: TDS 7.4.
-        const string program = "SqlServerStandIn";
         reply.Write((byte)0xAD);
-        reply.Write((ushort)(1 + 4 + 1 + program.Length * 2 + 4));
+        reply.Write((ushort)(1 + 4 + 1 + ServerName.Length * 2 + 4));
         reply.Write([0x01, 0x74, 0x00, 0x00, 0x04]);
-        WriteBVarChar(reply, program);
+        WriteBVarChar(reply, ServerName);
         reply.Write([15, 0, 0x07, 0xD0]);
         WriteDone(reply, 0, 0);
     }
@@ -157,11 +157,10 @@ public static class SqlServerStandIn
     /// </summary>
     private static void ExecuteRpc(SqliteConnection db, BinaryWriter reply, BinaryReader request)
     {
-        var nameLength = request.ReadUInt16();
-        var procedure = nameLength == 0xFFFF ? request.ReadUInt16().ToString() : Encoding.Unicode.GetString(request.ReadBytes(nameLength * 2));
-        if (procedure != "10" && !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        // SqlClient names sp_executesql by its procedure id, 10, after 0xFFFF.
+        if (request.ReadUInt16() != 0xFFFF || request.ReadUInt16() != 10)
         {
-            throw new NotSupportedException($"RPC {procedure}");
+            throw new NotSupportedException("Only sp_executesql is served");
         }
         request.ReadUInt16();
         var parameters = new List<(string Name, object Value)>();
@@ -298,15 +297,14 @@ public static class SqlServerStandIn
 
     private static void WriteError(BinaryWriter reply, string message)
     {
-        const string server = "SqlServerStandIn";
         reply.Write((byte)0xAA);
-        reply.Write((ushort)(4 + 1 + 1 + 2 + message.Length * 2 + 1 + server.Length * 2 + 1 + 4));
+        reply.Write((ushort)(4 + 1 + 1 + 2 + message.Length * 2 + 1 + ServerName.Length * 2 + 1 + 4));
         reply.Write(50000);
         reply.Write((byte)1);
         reply.Write((byte)16);
         reply.Write((ushort)message.Length);
         reply.Write(Encoding.Unicode.GetBytes(message));
-        WriteBVarChar(reply, server);
+        WriteBVarChar(reply, ServerName);
         WriteBVarChar(reply, "");
         reply.Write(1);
     }
