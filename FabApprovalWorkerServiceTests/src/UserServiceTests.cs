@@ -41,7 +41,7 @@ namespace FabApprovalWorkerServiceTests
         }
 
         [Test]
-        public void UpdateUserCertificateDataWithNullListShouldThrowException()
+        public void UpdateUserCertificationDataWithNullListShouldThrowException()
         {
             // ThrowsAsync awaits the call, so an exception thrown after the first await still
             // counts.
